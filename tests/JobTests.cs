@@ -33,6 +33,19 @@ namespace ReportGeneratorTests
         }
 
         [Fact]
+        public void HtmlReport_IsWrittenThroughTheStylesheet()
+        {
+            ReportRun run = new ReportRun().Set("OutputType", "html");
+            run.Generate(ReportRun.Project());
+
+            string html = File.ReadAllText(Path.Combine(run.Folder, "report", "report.html"));
+            Assert.False(File.Exists(Path.Combine(run.Folder, "report", "report.xml")));
+            Assert.Contains("<td>CC1</td>", html);
+            Assert.Contains("<td>EngineData</td>", html);
+            Assert.Contains("<td>BrakeData</td>", html);
+        }
+
+        [Fact]
         public void GenerateReportOff_WritesAndSendsNothing()
         {
             ReportRun run = new ReportRun().Set("GenerateReport", false);
