@@ -139,6 +139,7 @@ namespace torneTec.Bus.Common.BusDataAccessSupporter.Interfaces.FlexRayDataModel
     public interface IKMatrixRoot : IEntity<KMatrixRootData> { }
     public interface IKMatrixCluster : IEntity<KMatrixClusterData> { }
     public interface IKMatrixFrame : IEntity<KMatrixFrameData, KMatrixFrameRelations> { }
+    // No attribute of a network description port is read.
     public interface IKMatrixAbstractPort : IEntity<object, KMatrixAbstractPortRelations> { }
     public interface IKMatrixChannel : IEntity<KMatrixChannelData> { }
 
