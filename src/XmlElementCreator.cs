@@ -443,7 +443,7 @@ namespace torneTec.FlexRayMM.ReportGenerator
 
             if (getTXMembership)
             {
-                IElement hilOutput = hilFrame.GetParents(EElementType.OPR)[0];
+                IElement hilOutput = hilFrame.GetParents(EElementType.OPR).FirstOrDefault(output => ecu.Equals(output.GetParameter("ECURef").Value));
 
                 if (hilOutput != null)
                 {

@@ -574,17 +574,18 @@ namespace torneTec.FlexRayMM.ReportGenerator.Internal
         }
 
         /// <summary>
-        /// TX membership is read from the out-port that owns the frame. RX membership is read from
-        /// the in-port of this control unit, because several control units may receive the same
-        /// frame. "not used" remains when no matching in-port is found. The values 0 and -1 are
-        /// mapped to NONE and RX pool the same way as for controllers.
+        /// TX and RX membership are read from this control unit's out-port or in-port of the frame,
+        /// because several control units may send or receive the same frame. "not used" remains
+        /// when no matching port is found. The values 0 and -1 are mapped to NONE and RX pool the
+        /// same way as for controllers.
         /// </summary>
         private string GetMembership(IObjectBase ecu, IObjectBase hilFrame, bool getTXMembership)
         {
             string membership = "not used";
             if (getTXMembership)
             {
-                IObjectBase hilOutPort = accessorObj.BusCfgFrameIfc.Relations.IsChildOfBusCfgOutPort.Children(hilFrame).First();
+                IObjectBase hilOutPort = accessorObj.BusCfgFrameIfc.Relations.IsChildOfBusCfgOutPort.Children(hilFrame)
+                    .FirstOrDefault(outPort => ((IBusCfgOutPortRelations)accessorObj.BusCfgOutPortIfc.Relations).ECURef.Children(outPort).First().Equals(ecu));
                 if (hilOutPort != null)
                 {
                     membership = accessorObj.BusCfgOutPortIfc.Data.CCMembership.GetValue(hilOutPort).ToString();
