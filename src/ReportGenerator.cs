@@ -167,7 +167,7 @@ namespace torneTec.FlexRayMM.ReportGenerator
             IEnumerable<TorneTec.Hbc.Data.IObjectBase> ccNodes = accessorObj.BusCfgDataCcIfc.TopNodes;
             if (ccNodes != null)
             {
-                foreach (TorneTec.Hbc.Data.IObjectBase j in ccNodes)
+                foreach (TorneTec.Hbc.Data.IObjectBase ccNode in ccNodes)
                 {                        
                     return true;
                 }

@@ -96,8 +96,8 @@ namespace torneTec.FlexRayMM.ReportGenerator.Internal
             this.chiCodeGenSettings  = this.CreateParameter("ChiCodeGenSettings", new Dictionary<string,string>(), typeof(IDictionary<string,string>));
 
             this.Id     = "ReportGenerator";
-            System.Reflection.AssemblyName assembly  = new AssemblyName(Assembly.GetExecutingAssembly().FullName);
-            this.Version = assembly.Version.ToString();
+            AssemblyName assemblyName = new AssemblyName(Assembly.GetExecutingAssembly().FullName);
+            this.Version = assemblyName.Version.ToString();
         }
         
         #endregion

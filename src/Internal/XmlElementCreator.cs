@@ -597,13 +597,13 @@ namespace torneTec.FlexRayMM.ReportGenerator.Internal
             }
             else
             {//get RXMembership
-                var hilInFrames = accessorObj.BusCfgFrameIfc.Relations.IsChildOfBusCfgInPort.Children(hilFrame);
-                foreach (var hilInFrame in hilInFrames)
+                var hilInPorts = accessorObj.BusCfgFrameIfc.Relations.IsChildOfBusCfgInPort.Children(hilFrame);
+                foreach (var hilInPort in hilInPorts)
                 {
-                    var inPortECU = ((IBusCfgInPortRelations)accessorObj.BusCfgInPortIfc.Relations).ECURef.Children(hilInFrame).First();
+                    var inPortECU = ((IBusCfgInPortRelations)accessorObj.BusCfgInPortIfc.Relations).ECURef.Children(hilInPort).First();
                     if (inPortECU.Equals(ecu))
                     {
-					    membership = accessorObj.BusCfgInPortIfc.Data.CCMembership.GetValue(hilInFrame).ToString();
+					    membership = accessorObj.BusCfgInPortIfc.Data.CCMembership.GetValue(hilInPort).ToString();
                         if (membership.Equals("-1"))
                         {
                             membership = "RX pool";
@@ -631,11 +631,11 @@ namespace torneTec.FlexRayMM.ReportGenerator.Internal
             string xcpMasterId = string.Empty;
 
             var topNode = accessorObj.BusCfgDataIfc.Entities.Cluster.TopNodes.First();
-			string masterClusterId = accessorObj.BusCfgClusterIfc.Data.XCPMasterNodeId.GetValue(topNode);
+			string masterNodeId = accessorObj.BusCfgClusterIfc.Data.XCPMasterNodeId.GetValue(topNode);
 
-            if (masterClusterId != null)
+            if (masterNodeId != null)
             {
-                xcpMasterId = masterClusterId;
+                xcpMasterId = masterNodeId;
             }
             return xcpMasterId;
         }
@@ -791,12 +791,12 @@ namespace torneTec.FlexRayMM.ReportGenerator.Internal
             IEnumerable<IObjectBase> ports = accessorObj.KMatrixFrameIfc.Relations.IsChildOfKMatrixAbstractPort.Children(ecuFrame);
             foreach (var port in ports)
             {
-                IEnumerable<IObjectBase> ccPorts = accessorObj.KMatrixAbstractPortIfc.Relations.IsChildOfKMatrixChannel.Children(port);
-                foreach (var ccPort in ccPorts)
+                IEnumerable<IObjectBase> portChannels = accessorObj.KMatrixAbstractPortIfc.Relations.IsChildOfKMatrixChannel.Children(port);
+                foreach (var portChannel in portChannels)
                 {
-                    if (!channels.Contains(ccPort))
+                    if (!channels.Contains(portChannel))
                     {
-                        channels.Add(ccPort);
+                        channels.Add(portChannel);
                     }
                 }
             }
