@@ -8,14 +8,14 @@ namespace torneTec.FlexRayMM.ReportGenerator
     #region BDASAccessors
 
     /// <summary>
-    /// Accessor class to encapsulate the BDAS object model itnerfaces.
+    /// Accessor class to encapsulate the BDAS object model interfaces.
     /// </summary>
     internal class BDASAccessors
     {
         #region Constructor
 
         /// <summary>
-        /// Constructor to acess the interfaces.
+        /// Constructor to access the interfaces.
         /// </summary>
         /// <param name="busCfgData">Object model interface to access BusCfg.</param>
         /// <param name="kMatrixData">Object model interface to access KMatrix.</param>

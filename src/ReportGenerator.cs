@@ -54,8 +54,8 @@ namespace torneTec.FlexRayMM.ReportGenerator
             xmlDoc.AppendChild(xmlDec);
             // The stylesheet reference lets the XML output open as a report in a browser that has
             // the XSL next to it.
-            XmlProcessingInstruction stylusheetPI = xmlDoc.CreateProcessingInstruction("xml-stylesheet", "type=\"text/xsl\" href=\"frctreport_small.xsl\"");
-            xmlDoc.AppendChild(stylusheetPI);
+            XmlProcessingInstruction stylesheetPI = xmlDoc.CreateProcessingInstruction("xml-stylesheet", "type=\"text/xsl\" href=\"frctreport_small.xsl\"");
+            xmlDoc.AppendChild(stylesheetPI);
             XmlComment copyrightComment = xmlDoc.CreateComment(Strings.CopyrightText);
             xmlDoc.AppendChild(copyrightComment);
             XmlElementCreator xmlElementCreator = new XmlElementCreator(xmlDoc, this.m_SendMessage, accessorObj);
@@ -130,13 +130,13 @@ namespace torneTec.FlexRayMM.ReportGenerator
 
         private Stream transformWithXslt(XmlDocument sourceDocument, string xsltName)
         {
-            XslCompiledTransform transfromer = new XslCompiledTransform();
-            transfromer.Load(this.GetXsltDocumentFromName(xsltName));
+            XslCompiledTransform transformer = new XslCompiledTransform();
+            transformer.Load(this.GetXsltDocumentFromName(xsltName));
 
             MemoryStream result = new MemoryStream();
             // A null encoding makes XmlTextWriter use UTF-8.
             XmlTextWriter textWriter = new XmlTextWriter(result, null);
-            transfromer.Transform(sourceDocument, textWriter);
+            transformer.Transform(sourceDocument, textWriter);
             result.Seek(0L, SeekOrigin.Begin);
 
             return result;
