@@ -227,7 +227,6 @@ namespace torneTec.FlexRayMM.ReportGenerator.Internal
 		private string GetTriggeringType(IObjectBase ecuFrame, IKMatrixData lKmatrixData, string channelID)
 		{
 			EFrameTriggeringType frameTriggeringType = EFrameTriggeringType.PSE_Triggering;
-            accessorObj.KMatrixFrameIfc.Data.FrameTriggeringType.GetValue(ecuFrame);
             if (accessorObj.KMatrixFrameIfc.Data.FrameTriggeringType.GetValue(ecuFrame).HasValue)
             {
             	frameTriggeringType = accessorObj.KMatrixFrameIfc.Data.FrameTriggeringType.GetValue(ecuFrame).Value;
